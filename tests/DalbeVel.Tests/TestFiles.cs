@@ -20,7 +20,7 @@ namespace DalbeVel.Tests
     {
         public const string CommandFile = DALVEVIK_OperateManage.OperCmdListFile;
         public const string ConfigFolder = "Configuration";
-        public const string ExeConfigFile = "CytExpert.exe.config";
+        public const string ExeConfigFile = "App.exe.config";
         public const string RuntimeFile = "CytExpert.Runtime.config";
 
         /// <summary>
