@@ -497,12 +497,17 @@ namespace DalbeVel
             DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(strBackup_HardwareConfigurationFolderName);
             DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(strInstall_HardwareConfigurationFolderName);
             // The old backup folder is deleted before the move because Directory.Move fails when
-            // the destination exists. If the delete fails, for example because there is no old
-            // backup, the error is logged and the move is still tried.
+            // the destination exists, but only when the install folder still holds a configuration
+            // folder to replace it, so a repeated run keeps the backup. If the delete fails, for
+            // example because there is no old backup, the error is logged and the move is still
+            // tried.
             try
             {
                 // 如果存在的话，删除之前的备份文件夹
-                Directory.Delete(strBackup_HardwareConfigurationFolderName, true);
+                if (Directory.Exists(strInstall_HardwareConfigurationFolderName))
+                {
+                    Directory.Delete(strBackup_HardwareConfigurationFolderName, true);
+                }
             }
             catch (Exception ex)
             {
@@ -633,11 +638,15 @@ namespace DalbeVel
             DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(strBackup_HardwareConfigurationFolderName);
             DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(strInstall_HardwareConfigurationFolderName);
             // Deleting the old backup folder first lets the following Directory.Move succeed,
-            // since a move onto an existing folder throws.
+            // since a move onto an existing folder throws. As in PreInstall, it is deleted only
+            // when the install folder holds a configuration folder to replace it.
             try
             {
                 // 如果存在的话，删除之前的备份文件夹
-                Directory.Delete(strBackup_HardwareConfigurationFolderName, true);
+                if (Directory.Exists(strInstall_HardwareConfigurationFolderName))
+                {
+                    Directory.Delete(strBackup_HardwareConfigurationFolderName, true);
+                }
             }
             catch (Exception ex)
             {

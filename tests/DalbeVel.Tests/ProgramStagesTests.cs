@@ -32,6 +32,11 @@ namespace DalbeVel.Tests
             }
             Assert.Equal(1, ReadConfig(Path.Combine(backup, ConfigFolder)).Version.VersionFieldA);
             Assert.False(Directory.Exists(Path.Combine(install, ConfigFolder)));
+
+            // A second Pre finds nothing to move and keeps the backup.
+            RunStage("Pre", install);
+
+            Assert.Equal(1, ReadConfig(Path.Combine(backup, ConfigFolder)).Version.VersionFieldA);
         }
 
         [Fact]
@@ -67,6 +72,14 @@ namespace DalbeVel.Tests
             RunStage("Update", install);
 
             AssertMergedAndCleanedUp(install);
+
+            // The old files already sit in the backup folder, as an earlier Pre left them.
+            string rerun = NewFolder();
+            WriteOldAndNew(Path.Combine(rerun, "Backup"), Path.Combine(rerun, "Temp"));
+
+            RunStage("Update", rerun);
+
+            AssertMergedAndCleanedUp(rerun);
         }
 
         [Fact]
