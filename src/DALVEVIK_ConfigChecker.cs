@@ -181,23 +181,28 @@ namespace DalbeVel
 
             // Each folder has read-only cleared, then ConfigFilesFolder is pointed at it and
             // InitDeploymentPaths rerun before that folder's LoadConfigFile. The original folder
-            // and paths are restored before the versions are compared.
+            // and paths are restored before the versions are compared, or when a load throws.
             string curConfigFilesFolder = DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder;
 
-            DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(m_dirTargetHardwareConfig);
-            DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder = m_dirTargetHardwareConfig;
-            DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.InitDeploymentPaths();
-            m_targetDeviceConfig = new DALVEVIK_CytometerDeviceConfiguration();
-            m_targetDeviceConfig.LoadConfigFile();
+            try
+            {
+                DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(m_dirTargetHardwareConfig);
+                DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder = m_dirTargetHardwareConfig;
+                DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.InitDeploymentPaths();
+                m_targetDeviceConfig = new DALVEVIK_CytometerDeviceConfiguration();
+                m_targetDeviceConfig.LoadConfigFile();
 
-            DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(m_dirStandardHardwareConfig);
-            DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder = m_dirStandardHardwareConfig;
-            DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.InitDeploymentPaths();
-            m_StandardDeviceConfig = new DALVEVIK_CytometerDeviceConfiguration();
-            m_StandardDeviceConfig.LoadConfigFile();
-
-            DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder = curConfigFilesFolder;
-            DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.InitDeploymentPaths();
+                DALVEVIK_HardwareConfigurationMerger.DepriveReadOnlyOfFolder(m_dirStandardHardwareConfig);
+                DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder = m_dirStandardHardwareConfig;
+                DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.InitDeploymentPaths();
+                m_StandardDeviceConfig = new DALVEVIK_CytometerDeviceConfiguration();
+                m_StandardDeviceConfig.LoadConfigFile();
+            }
+            finally
+            {
+                DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder = curConfigFilesFolder;
+                DALVEVIK_Cytometer_EDC.DALVEVIK_CytometerConfigDeployment.InitDeploymentPaths();
+            }
 
             return m_targetDeviceConfig.Version.Equals(m_StandardDeviceConfig.Version);
         }

@@ -49,6 +49,13 @@ namespace DalbeVel.Tests
                 Assert.True(checker.IsMatch());
                 Assert.Equal(2, ReadConfig(Path.Combine(app, "Config")).Version.VersionFieldA);
                 Assert.Equal(2, ReadConfig(Path.Combine(standard, "Config")).Version.VersionFieldA);
+
+                // A malformed standard file fails the load; the shared folder is still restored.
+                File.WriteAllText(Path.Combine(standard, "Config", "CytometerConfig.xml"), "<DALVEVIK_ControlBoard>");
+                DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder = "Shared";
+                Record.Exception(() => checker.IsMatch());
+                Assert.Equal("Shared", DALVEVIK_CytometerConfigDeployment.ConfigFilesFolder);
+                Assert.Equal(Path.Combine("Shared", "CytometerConfig.xml"), DALVEVIK_CytometerConfigDeployment.CytometerConfigFilePath);
             }
             finally
             {
