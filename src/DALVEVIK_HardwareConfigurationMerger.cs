@@ -117,7 +117,7 @@ namespace DalbeVel
         private void NormalDelay(DALVEVIK_CytometerDeviceConfiguration cfg)
         {
             List<DALVEVIK_WDM> wdms = cfg.ControlBoard.GetListWDMs();
-            EnumWDM_ID refWDM = (EnumWDM_ID)(-1);
+            EnumWDM_ID refWDM = EnumWDM_ID.None;
             List<EnumWDM_ID> allRWDMs = new List<EnumWDM_ID>();
             // Stops at the first used WDM flagged ReferenceFSC. When none is flagged the loop runs
             // to the end, and the first used WDM becomes the reference below.
@@ -134,13 +134,13 @@ namespace DalbeVel
                 }
             }
 
-            if ((int)refWDM == -1 && allRWDMs.Count != 0)
+            if (refWDM == EnumWDM_ID.None && allRWDMs.Count != 0)
             {
                 refWDM = allRWDMs[0];
             }
 
             // No used WDM at all, so delays stay untouched.
-            if ((int)refWDM == -1)
+            if (refWDM == EnumWDM_ID.None)
             {
                 return;
             }
@@ -148,7 +148,7 @@ namespace DalbeVel
             List<DALVEVIK_WDMChannel> refChannels = cfg.ControlBoard.GetChannelListByWDM_ID(refWDM);
             // Channels listed under ID -1 are counted with the reference, so they help pick the
             // reference delay and are zeroed with it.
-            List<DALVEVIK_WDMChannel> union = cfg.ControlBoard.GetChannelListByWDM_ID((EnumWDM_ID)(-1));
+            List<DALVEVIK_WDMChannel> union = cfg.ControlBoard.GetChannelListByWDM_ID(EnumWDM_ID.None);
             refChannels.AddRange(union);
             // Must be taken before the reference channels are zeroed at the end; otherwise every
             // offset would equal the other WDM's own delay.
