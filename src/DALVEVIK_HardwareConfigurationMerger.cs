@@ -87,8 +87,7 @@ namespace DalbeVel
 
             // Reached only after the save returns, so an exception earlier leaves the source
             // folder in place.
-            var sourceDir2 = new DirectoryInfo(folderPathSource);
-            sourceDir2.Delete(true);
+            new DirectoryInfo(folderPathSource).Delete(true);
             DALVEVIK_MergeLog.Log("Delete:" + folderPathSource);
         }
 
@@ -118,14 +117,14 @@ namespace DalbeVel
         {
             List<DALVEVIK_WDM> wdms = cfg.ControlBoard.GetListWDMs();
             EnumWDM_ID refWDM = EnumWDM_ID.None;
-            List<EnumWDM_ID> allRWDMs = new List<EnumWDM_ID>();
+            List<EnumWDM_ID> usedWDMs = new List<EnumWDM_ID>();
             // Stops at the first used WDM flagged ReferenceFSC. When none is flagged the loop runs
             // to the end, and the first used WDM becomes the reference below.
             foreach (DALVEVIK_WDM item in wdms)
             {
                 if (item.Use)
                 {
-                    allRWDMs.Add(item.ID);
+                    usedWDMs.Add(item.ID);
                     if (item.ReferenceFSC)
                     {
                         refWDM = item.ID;
@@ -134,9 +133,9 @@ namespace DalbeVel
                 }
             }
 
-            if (refWDM == EnumWDM_ID.None && allRWDMs.Count != 0)
+            if (refWDM == EnumWDM_ID.None && usedWDMs.Count != 0)
             {
-                refWDM = allRWDMs[0];
+                refWDM = usedWDMs[0];
             }
 
             // No used WDM at all, so delays stay untouched.
@@ -148,17 +147,17 @@ namespace DalbeVel
             List<DALVEVIK_WDMChannel> refChannels = cfg.ControlBoard.GetChannelListByWDM_ID(refWDM);
             // Channels listed under ID -1 are counted with the reference, so they help pick the
             // reference delay and are zeroed with it.
-            List<DALVEVIK_WDMChannel> union = cfg.ControlBoard.GetChannelListByWDM_ID(EnumWDM_ID.None);
-            refChannels.AddRange(union);
+            List<DALVEVIK_WDMChannel> unassignedChannels = cfg.ControlBoard.GetChannelListByWDM_ID(EnumWDM_ID.None);
+            refChannels.AddRange(unassignedChannels);
             // Must be taken before the reference channels are zeroed at the end; otherwise every
             // offset would equal the other WDM's own delay.
             float ref_delay = this.GetBigestFrequenceDelay(refChannels);
 
-            foreach (DALVEVIK_WDM item2 in wdms)
+            foreach (DALVEVIK_WDM wdm in wdms)
             {
-                if (item2.Use && item2.ID != refWDM)
+                if (wdm.Use && wdm.ID != refWDM)
                 {
-                    List<DALVEVIK_WDMChannel> others = cfg.ControlBoard.GetChannelListByWDM_ID(item2.ID);
+                    List<DALVEVIK_WDMChannel> others = cfg.ControlBoard.GetChannelListByWDM_ID(wdm.ID);
                     float curDelay = GetBigestFrequenceDelay(others);
                     curDelay = curDelay - ref_delay;
                     
@@ -196,16 +195,16 @@ namespace DalbeVel
             {
                 if (item.Use)
                 {
-                    int tt = (int)Math.Round(item.Delay * 100);
-                    if (!drFrequence.TryGetValue(tt, out int n))
+                    int bucket = (int)Math.Round(item.Delay * 100);
+                    if (!drFrequence.TryGetValue(bucket, out int n))
                     {
                         n = 0;
                     }
                     n++;
-                    drFrequence[tt] = n;
+                    drFrequence[bucket] = n;
                     // Keeps the latest raw delay of the bucket, so the result is an actual channel
                     // value rather than the rounded key.
-                    drDelayValue[tt] = item.Delay;
+                    drDelayValue[bucket] = item.Delay;
                 }
             }
             int max = 0;
@@ -232,7 +231,7 @@ namespace DalbeVel
             {
                 if (item.Use)
                 {
-                    if (!object.Equals(item.Delta, 24) && !object.Equals(item.Delta, 6))
+                    if (item.Delta != 24 && item.Delta != 6)
                     {
                         item.Delta = 24;
                     }
@@ -254,18 +253,18 @@ namespace DalbeVel
                 if (!string.IsNullOrWhiteSpace(laser.Name))
                 {
                     laser.Name = laser.Name.Replace("laser", string.Empty).Replace("Laser", string.Empty).Trim();
-                    var l2 = this.FindLaserByName(sourceCfg, laser.Name);
-                    if (l2 != null)
+                    var sourceLaser = this.FindLaserByName(sourceCfg, laser.Name);
+                    if (sourceLaser != null)
                     {
                         if (laser.QCPowerRange_From <= 0 && laser.QCPowerRange_To >= 255)
                         {
-                            laser.QCPowerRange_From = l2.QCPowerRange_From;
-                            laser.QCPowerRange_To = l2.QCPowerRange_To;
+                            laser.QCPowerRange_From = sourceLaser.QCPowerRange_From;
+                            laser.QCPowerRange_To = sourceLaser.QCPowerRange_To;
                         }
 
                         if (laser.PDGain == 0)
                         {
-                            laser.PDGain = l2.PDGain;
+                            laser.PDGain = sourceLaser.PDGain;
                         }
                     }
 
@@ -301,20 +300,20 @@ namespace DalbeVel
         /// </summary>
         private void UpdateSamplerCfg(DALVEVIK_CytometerDeviceConfiguration targetCfg, DALVEVIK_CytometerDeviceConfiguration sourceCfg)
         {
-            List<DALVEVIK_SampleCarrierSetting> cts = targetCfg.ControlBoard.ListSampleCarrierSamplerSetting;
-            bool needUpdateSamplerCfg = false;
-            foreach (DALVEVIK_SampleCarrierSetting cfg in cts)
+            List<DALVEVIK_SampleCarrierSetting> settings = targetCfg.ControlBoard.ListSampleCarrierSamplerSetting;
+            bool hasValidWellSetting = false;
+            foreach (DALVEVIK_SampleCarrierSetting cfg in settings)
             {
                 if (IsValidWellSetting(cfg.BottomLeft) || IsValidWellSetting(cfg.BottomRight) || IsValidWellSetting(cfg.TopLeft) || IsValidWellSetting(cfg.TopRight))
                 {
-                    needUpdateSamplerCfg = true;
+                    hasValidWellSetting = true;
                     break;
                 }
             }
-            if (!needUpdateSamplerCfg)
+            if (!hasValidWellSetting)
             {
-                cts.Clear();
-                cts.AddRange(sourceCfg.ControlBoard.ListSampleCarrierSamplerSetting);
+                settings.Clear();
+                settings.AddRange(sourceCfg.ControlBoard.ListSampleCarrierSamplerSetting);
             }
         }
 
@@ -375,14 +374,12 @@ namespace DalbeVel
             FileInfo[] files = info.GetFiles();
             for (int i = 0; i < files.Length; i++)
             {
-                FileInfo x = files[i];
-                x.IsReadOnly = false;
+                files[i].IsReadOnly = false;
             }
             DirectoryInfo[] dirs = info.GetDirectories();
             for (int i = 0; i < dirs.Length; i++)
             {
-                DirectoryInfo y = dirs[i];
-                DepriveReadOnlyOfFolder(y.FullName);
+                DepriveReadOnlyOfFolder(dirs[i].FullName);
             }
         }
 
