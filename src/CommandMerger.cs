@@ -53,10 +53,10 @@ namespace DalbeVel
             if (!File.Exists(filePathTarget) && File.Exists(filePathSource))
             {
                 DALVEVIK_MergeLog.Log(filePathTarget + " does not exist.");
-                FileInfo infoTarget = new FileInfo(filePathSource);
-                if (infoTarget.IsReadOnly)
+                FileInfo infoSource = new FileInfo(filePathSource);
+                if (infoSource.IsReadOnly)
                 {
-                    infoTarget.IsReadOnly = false;
+                    infoSource.IsReadOnly = false;
                 }
                 File.Move(filePathSource, filePathTarget);
                 DALVEVIK_MergeLog.Log("Move: " + filePathSource + " to " + filePathTarget);
@@ -70,22 +70,22 @@ namespace DalbeVel
 
             // "old" is loaded from the target path and "new" from the source path; values flow
             // from old into new, and only new is saved.
-            DALVEVIK_OperateManage m_oldCommandSets = new DALVEVIK_OperateManage();
-            m_oldCommandSets.Load( filePathTarget );
-            DALVEVIK_OperateManage m_newCommandSets = new DALVEVIK_OperateManage();
-            m_newCommandSets.Load( filePathSource );
+            DALVEVIK_OperateManage oldCommandSets = new DALVEVIK_OperateManage();
+            oldCommandSets.Load( filePathTarget );
+            DALVEVIK_OperateManage newCommandSets = new DALVEVIK_OperateManage();
+            newCommandSets.Load( filePathSource );
 
-            List<DALVEVIK_CommandParamInfo> m_List = InitReserveCommandSet();
+            List<DALVEVIK_CommandParamInfo> reserveList = InitReserveCommandSet();
             int param;
-            foreach (DALVEVIK_CommandParamInfo info in m_List)
+            foreach (DALVEVIK_CommandParamInfo info in reserveList)
             {
                 param = 0;
                 // A value is copied only when the old set has the command; otherwise the new set
                 // keeps its shipped value. SetParamOfCommand's result is ignored, so a command
                 // missing from the new set is skipped silently.
-                if (this.GetParamOfCommand(info, m_oldCommandSets, ref param))
+                if (this.GetParamOfCommand(info, oldCommandSets, ref param))
                 {
-                    this.SetParamOfCommand(info, m_newCommandSets, param);
+                    this.SetParamOfCommand(info, newCommandSets, param);
                 }
                 else if (info.CommandSetID == ECommand.DALVEVIK_COMMAND_UNCODEDPRIME_250UL)
                 {
@@ -94,10 +94,10 @@ namespace DalbeVel
                     // CommandSetID is switched only because FindCommand matches on it, and it is
                     // set back to 250UL whether or not the lookup succeeds.
                     info.CommandSetID = ECommand.DALVEVIK_COMMAND_UNCODEDPRIME;
-                    if (this.GetParamOfCommand(info, m_oldCommandSets, ref param))
+                    if (this.GetParamOfCommand(info, oldCommandSets, ref param))
                     {
                         info.CommandSetID = ECommand.DALVEVIK_COMMAND_UNCODEDPRIME_250UL;
-                        this.SetParamOfCommand(info, m_newCommandSets, param);
+                        this.SetParamOfCommand(info, newCommandSets, param);
                     }
                     info.CommandSetID = ECommand.DALVEVIK_COMMAND_UNCODEDPRIME_250UL;
                 }
@@ -105,7 +105,7 @@ namespace DalbeVel
             // Both sets get a fresh DALVEVIK_CommandType per command, built from its numeric
             // CmdID, so each command's type agrees with its ID before the self-checking update and
             // Save run.
-            foreach(DALVEVIK_Operate opera in m_newCommandSets.ListOperate)
+            foreach(DALVEVIK_Operate opera in newCommandSets.ListOperate)
             {
                 foreach(DALVEVIK_Command cmd in opera.CmdList.ListCommand)
                 {
@@ -116,7 +116,7 @@ namespace DalbeVel
             }
 
 
-            foreach (DALVEVIK_Operate opera in m_oldCommandSets.ListOperate)
+            foreach (DALVEVIK_Operate opera in oldCommandSets.ListOperate)
             {
                 foreach (DALVEVIK_Command cmd in opera.CmdList.ListCommand)
                 {
@@ -129,18 +129,18 @@ namespace DalbeVel
 
             // The self-checking enable flag and both wash pump delta times are taken wholesale
             // from the old file, overriding the shipped values.
-            m_newCommandSets.IsFluidicModuleSelfCheckingEnabled = m_oldCommandSets.IsFluidicModuleSelfCheckingEnabled;
-            m_newCommandSets.FluidicModuleSelfChecking_WashPPReverseDelta_Prime_ms = m_oldCommandSets.FluidicModuleSelfChecking_WashPPReverseDelta_Prime_ms;
-            m_newCommandSets.FluidicModuleSelfChecking_WashPPRunDelta_Prime_And_DeepClean_ms = m_oldCommandSets.FluidicModuleSelfChecking_WashPPRunDelta_Prime_And_DeepClean_ms;
+            newCommandSets.IsFluidicModuleSelfCheckingEnabled = oldCommandSets.IsFluidicModuleSelfCheckingEnabled;
+            newCommandSets.FluidicModuleSelfChecking_WashPPReverseDelta_Prime_ms = oldCommandSets.FluidicModuleSelfChecking_WashPPReverseDelta_Prime_ms;
+            newCommandSets.FluidicModuleSelfChecking_WashPPRunDelta_Prime_And_DeepClean_ms = oldCommandSets.FluidicModuleSelfChecking_WashPPRunDelta_Prime_And_DeepClean_ms;
 
             // Runs for both the six-step and the five-step self-checking sets; each call changes
             // nothing if the new file lacks that set.
-            UpdateFluidicModuleSelfCheckingCommandSet(ECommand.DALVEVIK_COMMAND_FLUIDIC_MODULE_SELF_CHECKING_SIX_STEPS, m_newCommandSets, m_oldCommandSets);
-            UpdateFluidicModuleSelfCheckingCommandSet(ECommand.DALVEVIK_COMMAND_FLUIDIC_MODULE_SELF_CHECKING_FIVE_STEPS, m_newCommandSets, m_oldCommandSets);
+            UpdateFluidicModuleSelfCheckingCommandSet(ECommand.DALVEVIK_COMMAND_FLUIDIC_MODULE_SELF_CHECKING_SIX_STEPS, newCommandSets, oldCommandSets);
+            UpdateFluidicModuleSelfCheckingCommandSet(ECommand.DALVEVIK_COMMAND_FLUIDIC_MODULE_SELF_CHECKING_FIVE_STEPS, newCommandSets, oldCommandSets);
 
             // Source deletion follows the save, so an exception thrown by Save leaves both files
             // in place.
-            m_newCommandSets.Save( filePathTarget );
+            newCommandSets.Save( filePathTarget );
             DALVEVIK_MergeLog.Log("Save:" + filePathTarget);
             FileInfo filesource = new FileInfo(filePathSource);
             if (filesource.IsReadOnly)
@@ -207,10 +207,7 @@ namespace DalbeVel
         /// </summary>
         private DALVEVIK_Command FindCommand(DALVEVIK_CommandParamInfo info, DALVEVIK_OperateManage operManage)
         {
-            DALVEVIK_Command cmd = null;
-            List<DALVEVIK_Operate> opers;
-            opers = operManage.ListOperate;
-            foreach (DALVEVIK_Operate oper in opers)
+            foreach (DALVEVIK_Operate oper in operManage.ListOperate)
             {
                 if (info.CommandSetID == oper.OperateID)
                 {
@@ -230,8 +227,7 @@ namespace DalbeVel
                                 // told apart. The first match in list order wins.
                                 if (info.ParamNo == 1 || info.Param1 == command.ListPara[0])
                                 {
-                                    cmd = command;
-                                    return cmd;
+                                    return command;
                                 }
                             }
                         }
@@ -239,7 +235,7 @@ namespace DalbeVel
                     }
                 }
             }
-            return cmd;
+            return null;
         }
 
         /// <summary>
