@@ -33,7 +33,7 @@ namespace DalbeVel
         private bool m_commandIsMatch = true;
         private bool m_hardwareConfigIsMatch = true;
 
-        private const string StandardConfigDirectionName = "StandardConfig";
+        private const string StandardConfigDirectoryName = "StandardConfig";
         private const string HardwareFolderName = "Config";
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace DalbeVel
             m_dirTargetHardwareConfig = m_dirApp + Path.DirectorySeparatorChar + HardwareFolderName + Path.DirectorySeparatorChar;
             m_pathTargetCommand = m_dirApp + Path.DirectorySeparatorChar + DALVEVIK_OperateManage.OperCmdListFile;
 
-            m_dirStandardConfig = m_dirApp + Path.DirectorySeparatorChar + StandardConfigDirectionName;
+            m_dirStandardConfig = m_dirApp + Path.DirectorySeparatorChar + StandardConfigDirectoryName;
             m_dirStandardHardwareConfig = m_dirStandardConfig + Path.DirectorySeparatorChar + HardwareFolderName + Path.DirectorySeparatorChar;
             m_pathStandardCommand = m_dirStandardConfig + Path.DirectorySeparatorChar + DALVEVIK_OperateManage.OperCmdListFile;
         }
@@ -84,7 +84,7 @@ namespace DalbeVel
                 DALVEVIK_MergeLog.BeginLog(logFilePath);
 
                 DALVEVIK_MergeLog.Log("Merge Start.");
-                DALVEVIK_MergeLog.Log(System.DateTime.Now.ToString("yyyy//MM//dd hh:mm"));
+                DALVEVIK_MergeLog.Log(DateTime.Now.ToString("yyyy//MM//dd hh:mm"));
             }
             if (!m_commandIsMatch)
             {
@@ -126,7 +126,7 @@ namespace DalbeVel
                     DALVEVIK_MergeLog.Log("Merge Config End.");
 
                     DALVEVIK_MergeLog.Log("Copy " + m_dirTargetHardwareConfig + " to " + m_dirStandardHardwareConfig);
-                    CopyDirection(m_dirTargetHardwareConfig, m_dirStandardHardwareConfig);
+                    CopyDirectory(m_dirTargetHardwareConfig, m_dirStandardHardwareConfig);
                 }
                 catch (Exception e)
                 {
@@ -213,24 +213,24 @@ namespace DalbeVel
         /// dstPath App\StandardConfig\Config\, the file App\Config\a.xml becomes
         /// App\StandardConfig\Config\a.xml.
         /// </summary>
-        private static void CopyDirection(string srcPath, string dstPath)
+        private static void CopyDirectory(string srcPath, string dstPath)
         {
             if (!Directory.Exists(dstPath))
             {
                 Directory.CreateDirectory(dstPath);
             }
-            string[] fls = Directory.GetFiles(srcPath);
-            foreach (string fl in fls)
+            string[] files = Directory.GetFiles(srcPath);
+            foreach (string file in files)
             {
-                string dstFile = fl.Replace(srcPath, dstPath);
-                File.Copy(fl, dstFile, true);
+                string dstFile = file.Replace(srcPath, dstPath);
+                File.Copy(file, dstFile, true);
             }
 
             string[] dirs = Directory.GetDirectories(srcPath);
             foreach (string dir in dirs)
             {
                 string dstDir = dir.Replace(srcPath, dstPath);
-                CopyDirection(dir, dstDir);
+                CopyDirectory(dir, dstDir);
             }
         }
     }
