@@ -263,7 +263,7 @@ namespace DalbeVel
                 // It gets the backed-up old command set first and the extracted new one second.
                 // Its own try block means a failure here is logged while the configuration and exe
                 // config merges still run.
-                DALVEVIK_CommandSetMerger objCommandSetMerger = new DALVEVIK_CommandSetMerger(strBackup_CommandListFileName, strTemp_CommandListFileName);
+                new DALVEVIK_CommandSetMerger(strBackup_CommandListFileName, strTemp_CommandListFileName);
                 DALVEVIK_MergeLog.Log("Merge Command Set End.");
             }
             catch (Exception ex)
@@ -277,7 +277,7 @@ namespace DalbeVel
                 DALVEVIK_MergeLog.Log("Merge Config Start.");
                 // Same pattern for the configuration folder: the old backup folder first, then the
                 // extracted new folder. A failure is logged and the next merge is still attempted.
-                DALVEVIK_HardwareConfigurationMerger objConfigurationMerger = new DALVEVIK_HardwareConfigurationMerger(strBackup_HardwareConfigurationFolderName, strTemp_HardwareConfigurationFolderName);
+                new DALVEVIK_HardwareConfigurationMerger(strBackup_HardwareConfigurationFolderName, strTemp_HardwareConfigurationFolderName);
                 DALVEVIK_MergeLog.Log("Merge Config End.");
             }
             catch (Exception ex)
@@ -294,7 +294,7 @@ namespace DalbeVel
                 // with old values carried over, to the backup runtime path. It also replaces the
                 // backup exe config with the new one, so the results sit in the backup folder for
                 // the moves below.
-                DALVEVIK_ExeConfigurationMerger objCytExpertConfigMerger = new DALVEVIK_ExeConfigurationMerger(strBackup_ExeConfigFileName, strTemp_ExeConfigFileName, strBackup_CytExpertRuntimeFileName, strTemp_CytExpertRuntimeFileName);
+                new DALVEVIK_ExeConfigurationMerger(strBackup_ExeConfigFileName, strTemp_ExeConfigFileName, strBackup_CytExpertRuntimeFileName, strTemp_CytExpertRuntimeFileName);
                 DALVEVIK_MergeLog.Log("Merge App Config End.");
             }
             catch (Exception ex)
@@ -316,9 +316,9 @@ namespace DalbeVel
             if (diTempFolder.Exists)
             {
                 diTempFolder.Attributes = FileAttributes.Normal;
-                FileInfo[] fileInfos2 = diTempFolder.GetFiles();
-                DirectoryInfo[] dir2 = diTempFolder.GetDirectories();
-                if (fileInfos2.GetLength(0) == 0 && dir2.GetLength(0) == 0)
+                FileInfo[] tempFiles = diTempFolder.GetFiles();
+                DirectoryInfo[] tempDirs = diTempFolder.GetDirectories();
+                if (tempFiles.GetLength(0) == 0 && tempDirs.GetLength(0) == 0)
                 {
                     diTempFolder.Delete(true);
                 }
@@ -367,9 +367,9 @@ namespace DalbeVel
             if (diBackupFolder.Exists)
             {
                 diBackupFolder.Attributes = FileAttributes.Normal;
-                FileInfo[] fileInfos3 = diBackupFolder.GetFiles();
-                DirectoryInfo[] dir3 = diBackupFolder.GetDirectories();
-                if (fileInfos3.GetLength(0) == 0 && dir3.GetLength(0) == 0)
+                FileInfo[] backupFiles = diBackupFolder.GetFiles();
+                DirectoryInfo[] backupDirs = diBackupFolder.GetDirectories();
+                if (backupFiles.GetLength(0) == 0 && backupDirs.GetLength(0) == 0)
                 {
                     diBackupFolder.Delete(true);
                 }
@@ -378,9 +378,8 @@ namespace DalbeVel
             //将实验记录从Install目录转移到用户文件里，以免升级时丢失
             try
             {
-                // Normalizing the already normalized install path changes nothing; the record
-                // files are taken from the install folder itself, not from the backup folder.
-                string strBackupFilePath = MakeFolderPath(strInstallPath);
+                // The record files are taken from the install folder itself, not from the backup
+                // folder.
                 string strAPP_DATA = MakeFolderPath(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData));
                 strAPP_DATA += CompanyName;
                 strAPP_DATA = MakeFolderPath(strAPP_DATA);
@@ -392,22 +391,22 @@ namespace DalbeVel
                     Directory.CreateDirectory(strAPP_DATA);
                 }
 
-                List<string> strRecordFlies = new List<string>();
-                strRecordFlies.Add(m_RecentCompensationExperimentsRecord);
-                strRecordFlies.Add(m_RecentExperimentsRecord);
-                strRecordFlies.Add(m_RecentTemplatesRecord);
-                strRecordFlies.Add(m_RecentCompensationExperimentsRecord_BK);
-                strRecordFlies.Add(m_RecentExperimentsRecord_BK);
-                strRecordFlies.Add(m_RecentTemplatesRecord_BK);
+                List<string> strRecordFiles = new List<string>();
+                strRecordFiles.Add(m_RecentCompensationExperimentsRecord);
+                strRecordFiles.Add(m_RecentExperimentsRecord);
+                strRecordFiles.Add(m_RecentTemplatesRecord);
+                strRecordFiles.Add(m_RecentCompensationExperimentsRecord_BK);
+                strRecordFiles.Add(m_RecentExperimentsRecord_BK);
+                strRecordFiles.Add(m_RecentTemplatesRecord_BK);
 
                 // Missing files are skipped. Read-only flags are cleared on the source and on any
                 // existing target, and the existing target is deleted first because
                 // FileInfo.MoveTo fails when the destination exists. The moved file replaces the
                 // per-user copy. Any exception leaves the remaining files unmoved and is swallowed
                 // by the outer catch.
-                foreach (string strItem in strRecordFlies)
+                foreach (string strItem in strRecordFiles)
                 {
-                    string strFileSource = strBackupFilePath + strItem;
+                    string strFileSource = strInstallPath + strItem;
 
                     string strFileTarget = strAPP_DATA + strItem;
 
@@ -702,7 +701,7 @@ namespace DalbeVel
 
                 // Same merges as PostInstall without the exe config step: the backed-up old file
                 // or folder is passed first and the extracted new one second.
-                DALVEVIK_CommandSetMerger objCommandSetMerger = new DALVEVIK_CommandSetMerger(strBackup_CommandListFileName, strTemp_CommandListFileName);
+                new DALVEVIK_CommandSetMerger(strBackup_CommandListFileName, strTemp_CommandListFileName);
                 DALVEVIK_MergeLog.Log("Merge Command Set End.");
             }
             catch (Exception ex)
@@ -714,7 +713,7 @@ namespace DalbeVel
             try
             {
                 DALVEVIK_MergeLog.Log("Merge Config Start.");
-                DALVEVIK_HardwareConfigurationMerger objConfigurationMerger = new DALVEVIK_HardwareConfigurationMerger(strBackup_HardwareConfigurationFolderName, strTemp_HardwareConfigurationFolderName);
+                new DALVEVIK_HardwareConfigurationMerger(strBackup_HardwareConfigurationFolderName, strTemp_HardwareConfigurationFolderName);
                 DALVEVIK_MergeLog.Log("Merge Config End.");
             }
             catch (Exception ex)
@@ -733,9 +732,9 @@ namespace DalbeVel
             if (diTempFolder.Exists)
             {
                 diTempFolder.Attributes = FileAttributes.Normal;
-                FileInfo[] fileInfos2 = diTempFolder.GetFiles();
-                DirectoryInfo[] dir2 = diTempFolder.GetDirectories();
-                if (fileInfos2.GetLength(0) == 0 && dir2.GetLength(0) == 0)
+                FileInfo[] tempFiles = diTempFolder.GetFiles();
+                DirectoryInfo[] tempDirs = diTempFolder.GetDirectories();
+                if (tempFiles.GetLength(0) == 0 && tempDirs.GetLength(0) == 0)
                 {
                     diTempFolder.Delete(true);
                 }
@@ -766,9 +765,9 @@ namespace DalbeVel
             if (diBackupFolder.Exists)
             {
                 diBackupFolder.Attributes = FileAttributes.Normal;
-                FileInfo[] fileInfos3 = diBackupFolder.GetFiles();
-                DirectoryInfo[] dir3 = diBackupFolder.GetDirectories();
-                if (fileInfos3.GetLength(0) == 0 && dir3.GetLength(0) == 0)
+                FileInfo[] backupFiles = diBackupFolder.GetFiles();
+                DirectoryInfo[] backupDirs = diBackupFolder.GetDirectories();
+                if (backupFiles.GetLength(0) == 0 && backupDirs.GetLength(0) == 0)
                 {
                     diBackupFolder.Delete(true);
                 }
