@@ -9,8 +9,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Security.AccessControl;
-using System.Security.Principal;
 using System.Threading;
 using System.Xml.Linq;
 
@@ -380,7 +378,7 @@ namespace DalbeVel
             {
                 // The record files are taken from the install folder itself, not from the backup
                 // folder.
-                string strAPP_DATA = MakeFolderPath(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData));
+                string strAPP_DATA = MakeFolderPath(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
                 strAPP_DATA += CompanyName;
                 strAPP_DATA = MakeFolderPath(strAPP_DATA);
                 strAPP_DATA += ApplicationName;
@@ -816,7 +814,7 @@ namespace DalbeVel
         /// <summary>
         /// 变量——保存程序配置文件中的ConfigSections与Attribute节点及其属性信息。
         /// </summary>
-        private System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> m_listPair;
+        private List<KeyValuePair<string, string>> m_listPair;
 
         /// <summary>
         /// 变量——保存运行时配置文件中的Section节点及其属性名称信息。
@@ -850,9 +848,8 @@ namespace DalbeVel
             // path and the new source file is then deleted, so only the merged copy remains.
             if (File.Exists(runTimePathSource))
             {
-                XDocument doc;
-                doc = XDocument.Load(runTimePathSource);
-                System.Xml.Linq.XElement root = doc.Root;
+                XDocument doc = XDocument.Load(runTimePathSource);
+                XElement root = doc.Root;
                 //modify the values
                 for (int i = 0; i < this.m_listPair_NeedAdd.Count; i++)
                 {
@@ -986,8 +983,8 @@ namespace DalbeVel
                 // value="30" yields the value attribute holding 30. Comparisons are ordinal and
                 // case-sensitive, and non-element child nodes are skipped. Null means no section,
                 // no match, a match with no following attribute, or an exception.
-                System.Xml.Linq.XAttribute objAttribute = null;
-                System.Xml.Linq.XElement element = (System.Xml.Linq.XElement)root.Element(sectionName);
+                XAttribute objAttribute = null;
+                XElement element = root.Element(sectionName);
                 if (element == null)
                 {
                     return null;
@@ -1008,7 +1005,7 @@ namespace DalbeVel
                 var children = element.FirstNode;
                 while (children != null)
                 {
-                    System.Xml.Linq.XElement getAttribute = children as System.Xml.Linq.XElement;
+                    XElement getAttribute = children as XElement;
                     if (getAttribute != null)
                     {
                         objAttribute = getAttribute.FirstAttribute;
@@ -1045,7 +1042,7 @@ namespace DalbeVel
         private void AddAttribute(XElement root, string sectionName, string attributeName, string value)
         {
             //Find the section
-            System.Xml.Linq.XElement element = (System.Xml.Linq.XElement)root.Element(sectionName);
+            XElement element = root.Element(sectionName);
             if (element == null)
             {
                 return;
@@ -1069,9 +1066,8 @@ namespace DalbeVel
             // file's values.
             if (File.Exists(runTimeFilePath))
             {
-                XDocument doc;
-                doc = XDocument.Load(runTimeFilePath);
-                System.Xml.Linq.XElement root = doc.Root;
+                XDocument doc = XDocument.Load(runTimeFilePath);
+                XElement root = doc.Root;
                 for (int i = 0; i < this.m_listPair_NeedAdd.Count; i++)
                 {
                     KeyValuePair<string, string> item = m_listPair_NeedAdd[i];
@@ -1084,9 +1080,8 @@ namespace DalbeVel
             }
             else if (File.Exists(exeFilePath))
             {
-                XDocument doc;
-                doc = XDocument.Load(exeFilePath);
-                System.Xml.Linq.XElement root = doc.Root;
+                XDocument doc = XDocument.Load(exeFilePath);
+                XElement root = doc.Root;
                 for (int i = 0; i < this.m_listPair.Count; i++)
                 {
                     KeyValuePair<string, string> item = m_listPair[i];
@@ -1108,20 +1103,20 @@ namespace DalbeVel
         private void InitSectionAndAttribute()
         {
             //初始化节点和attribute
-            System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> list = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
+            List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
             // Pair order is significant: these ten entries line up index for index with the first
             // ten of m_listPair_NeedAdd. CollectValues stores exe-config values at the same index
             // that is later used to write the runtime file.
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "UsedSamplingMode"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "SAS_Switch_Mix"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "SAS_Switch_Boost"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "SAS_Switch_Backflush"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "DeepCleanFlag"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "DeepCleanStartTime"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "WashingLimitTimes"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "WashingLimitDays"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "SheathFilterLimitDays"));
-            list.Add(new System.Collections.Generic.KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "PumpPipeLimitDays"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "UsedSamplingMode"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "SAS_Switch_Mix"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "SAS_Switch_Boost"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "SAS_Switch_Backflush"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "DeepCleanFlag"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Cytometer.CytometerConfig", "DeepCleanStartTime"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "WashingLimitTimes"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "WashingLimitDays"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "SheathFilterLimitDays"));
+            list.Add(new KeyValuePair<string, string>(@"DALVEVIK_Maintenance.SystemConfig", "PumpPipeLimitDays"));
             this.m_listPair = list;
 
 
