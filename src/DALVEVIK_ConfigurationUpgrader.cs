@@ -1002,13 +1002,13 @@ namespace DalbeVel
                 }
                 objAttribute = null;
 
-                var children = element.FirstNode;
-                while (children != null)
+                var child = element.FirstNode;
+                while (child != null)
                 {
-                    XElement getAttribute = children as XElement;
-                    if (getAttribute != null)
+                    XElement childElement = child as XElement;
+                    if (childElement != null)
                     {
-                        objAttribute = getAttribute.FirstAttribute;
+                        objAttribute = childElement.FirstAttribute;
                         while (objAttribute != null)
                         {
                             if (string.Equals(objAttribute.Value, attributeName, StringComparison.Ordinal))
@@ -1018,9 +1018,9 @@ namespace DalbeVel
                             objAttribute = objAttribute.NextAttribute;
                         }
                     }
-                    if (children != null)
+                    if (child != null)
                     {
-                        children = children.NextNode;
+                        child = child.NextNode;
                     }
                 }
                 return objAttribute;
